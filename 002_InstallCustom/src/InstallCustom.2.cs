@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Diagnostics;
+using System.Configuration.Install;
+using Microsoft.Win32;
+using System.ComponentModel;
+
+namespace InstallCustom
+{
+    [RunInstaller(true)]
+    public class InstallCustom : System.Configuration.Install.Installer
+    {
+        public override void Install(System.Collections.IDictionary stateSaver)
+        {
+            base.Install(stateSaver);
+            //// 로그파일 삭제
+            logFileClear();
+            // The targetdir value ends with a separator, so GetDirectoryName returns the folder
+            // itself without the trailing backslash; the paths below append their own "\\".
+            String targetDir = Path.GetDirectoryName(Context.Parameters["targetdir"]);
+
+            ///// VC 런타임 체크
+            getAppVersiont(targetDir);
+
+            ///// ysc 버전 체크
+            string yogaVer = getYogaVer();
+            // Empty means no matching uninstall entry was found, or the first match had no
+            // DisplayVersion. The bundled installer then starts without an existence check, and
+            // the method returns.
+            if (yogaVer.Equals(""))
+            {
+                Process proc = new Process();
+                proc.StartInfo.FileName = targetDir + "\\YogaDNS\\YogaDNSSetup.exe";
+                // Start does not wait, so the installer runs alongside the rest of the setup.
+                proc.Start();
+                return;
+            }
+
+            // The Version constructor throws unless the string has two to four numeric parts.
+            Version currVer = new Version(FileVersionInfo.GetVersionInfo(targetDir + "\\YogaDNS\\YogaDNSSetup.exe").ProductVersion);
+            Version regVer  = new Version(yogaVer);
+            // Runs only when the bundled copy is newer. For example, 1.2.0 against 1.1.5 gives 1,
+            // while equal or older versions skip the installer.
+            if (currVer.CompareTo(regVer)==1)
+            {
+                if (File.Exists(targetDir + "\\YogaDNS\\YogaDNSSetup.exe"))
+                {
+                    Process proc = new Process();
+                    proc.StartInfo.FileName = targetDir + "\\YogaDNS\\YogaDNSSetup.exe";
+                    proc.Start();
+                }
+            }
+        }
+        /// <summary>
+        /// vc 버전 체크
+        /// </summary>
+        private void getAppVersiont(String targetdir)
+        {
+            // If this key is absent, the runtime installer is not run at all.
+            string vcPath = @"SOFTWARE\Wow6432Node\Microsoft\VisualStudio\14.0\VC\Runtimes\x64";
+            RegistryKey vcRegKey = Registry.LocalMachine.OpenSubKey(vcPath, false);
+            if (vcRegKey != null)
+            {
+                // A value such as "v14.30.30704" splits to "v14". Installed is a DWORD, read here
+                // as an int.
+                if (!vcRegKey.GetValue("Version").ToString().Split('.')[0].Equals("v14") || (int)vcRegKey.GetValue("Installed") != 1)
+                {
+
+                    if (File.Exists(targetdir + "\\VCRUNTIME\\VC_redist.x64.exe"))
+                    {
+                        Process proc = new Process();
+                        proc.StartInfo.FileName = targetdir + "\\VCRUNTIME\\VC_redist.x64.exe";
+                        proc.Start();
+                    }
+                }
+            }
+        }
+        /// <summary>
+        /// yoga 버전 체크
+        /// </summary>
+        private String getYogaVer()
+        {
+            string yogaVer = "";
+            string userUninstallPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+            RegistryKey rKey = Registry.LocalMachine.OpenSubKey(userUninstallPath, false);
+            if (rKey != null)
+            {
+                foreach (string str in rKey.GetSubKeyNames())
+                {
+                    RegistryKey subKey = Registry.LocalMachine.OpenSubKey(userUninstallPath + "\\" + str, false);
+                    // Only the first entry whose DisplayName contains the text is used; it is a
+                    // substring match.
+                    if (subKey.GetValue("DisplayName") != null && subKey.GetValue("DisplayName").ToString().Contains("Yoga"))
+                    {
+                        if (subKey.GetValue("DisplayVersion") == null)
+                            break;
+
+                        yogaVer = subKey.GetValue("DisplayVersion").ToString();
+                        break;
+                    }
+                }
+            }
+            return yogaVer;
+        }
+
+        /// <summary>
+        /// 로그파일 삭제
+        /// </summary>
+        private void logFileClear()
+        {
+            // This is the roaming application data of the user running the setup.
+            string dataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CALLENIX\\UserData";
+
+            if (File.Exists(dataPath + "\\Vn.log"))
+            {
+                File.Delete(dataPath + "\\Vn.log");
+            }
+        }
+
+    }
+}
