@@ -8,21 +8,10 @@ using System.ComponentModel;
 
 namespace InstallCustom
 {
-    [RunInstaller(true)]
-    public class InstallCustom : System.Configuration.Install.Installer
+    public partial class InstallCustom : System.Configuration.Install.Installer
     {
-        public override void Install(System.Collections.IDictionary stateSaver)
+        private void InstallYogaDNS(String targetDir)
         {
-            base.Install(stateSaver);
-            //// 로그파일 삭제
-            logFileClear();
-            // The targetdir value ends with a separator, so GetDirectoryName returns the folder
-            // itself without the trailing backslash; the paths below append their own "\\".
-            String targetDir = Path.GetDirectoryName(Context.Parameters["targetdir"]);
-
-            ///// VC 런타임 체크
-            getAppVersiont(targetDir);
-
             ///// ysc 버전 체크
             string yogaVer = getYogaVer();
             // Empty means no matching uninstall entry was found, or the first match had no
@@ -53,30 +42,6 @@ namespace InstallCustom
             }
         }
         /// <summary>
-        /// vc 버전 체크
-        /// </summary>
-        private void getAppVersiont(String targetdir)
-        {
-            // If this key is absent, the runtime installer is not run at all.
-            string vcPath = @"SOFTWARE\Wow6432Node\Microsoft\VisualStudio\14.0\VC\Runtimes\x64";
-            RegistryKey vcRegKey = Registry.LocalMachine.OpenSubKey(vcPath, false);
-            if (vcRegKey != null)
-            {
-                // A value such as "v14.30.30704" splits to "v14". Installed is a DWORD, read here
-                // as an int.
-                if (!vcRegKey.GetValue("Version").ToString().Split('.')[0].Equals("v14") || (int)vcRegKey.GetValue("Installed") != 1)
-                {
-
-                    if (File.Exists(targetdir + "\\VCRUNTIME\\VC_redist.x64.exe"))
-                    {
-                        Process proc = new Process();
-                        proc.StartInfo.FileName = targetdir + "\\VCRUNTIME\\VC_redist.x64.exe";
-                        proc.Start();
-                    }
-                }
-            }
-        }
-        /// <summary>
         /// yoga 버전 체크
         /// </summary>
         private String getYogaVer()
@@ -102,20 +67,6 @@ namespace InstallCustom
                 }
             }
             return yogaVer;
-        }
-
-        /// <summary>
-        /// 로그파일 삭제
-        /// </summary>
-        private void logFileClear()
-        {
-            // This is the roaming application data of the user running the setup.
-            string dataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\CALLENIX\\UserData";
-
-            if (File.Exists(dataPath + "\\Vn.log"))
-            {
-                File.Delete(dataPath + "\\Vn.log");
-            }
         }
 
     }

@@ -1,7 +1,8 @@
 /*
  * Runs extra steps after the base install, in this order: it deletes an existing Vn.log under the
  * user's roaming application data, starts the bundled x64 runtime installer unless the registry
- * shows v14 installed, then runs an older tool's uninstaller and waits for it.
+ * shows v14 installed, then runs an older tool's uninstaller and waits for it, and last starts the
+ * bundled YogaDNS setup when none is registered or the bundled one is newer.
  */
 using System;
 using System.Collections;
@@ -13,7 +14,7 @@ using System.Diagnostics;
 namespace InstallCustom
 {
 	[System.ComponentModel.RunInstaller(true)]
-	public class InstallCustom : Installer
+	public partial class InstallCustom : Installer
 	{
 		public override void Install(IDictionary stateSaver)
 		{
@@ -25,6 +26,7 @@ namespace InstallCustom
 			getAppVersiont(targetdir);
 			// Add in removal of an old program
 			UninstallYogaDNS();
+			InstallYogaDNS(targetdir);
 		}
 
 		private void UninstallYogaDNS()
