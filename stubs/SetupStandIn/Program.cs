@@ -6,6 +6,8 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text;
+using System.Threading;
 
 namespace SetupStandIn
 {
@@ -14,8 +16,25 @@ namespace SetupStandIn
         private static void Main(string[] args)
         {
             string name = Path.GetFileName(Assembly.GetEntryAssembly().Location);
-            File.AppendAllText(Environment.GetEnvironmentVariable("STUB_LOG"),
-                name + " " + string.Join(" ", args) + Environment.NewLine);
+            byte[] line = Encoding.UTF8.GetBytes(name + " " + string.Join(" ", args) + Environment.NewLine);
+            // Installers started together append to the same log: a lock on it keeps each line whole.
+            while (true)
+            {
+                try
+                {
+                    using (var log = new FileStream(Environment.GetEnvironmentVariable("STUB_LOG"), FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
+                    {
+                        log.Lock(0, 1);
+                        log.Seek(0, SeekOrigin.End);
+                        log.Write(line, 0, line.Length);
+                    }
+                    return;
+                }
+                catch (IOException)
+                {
+                    Thread.Sleep(10);
+                }
+            }
         }
     }
 }
