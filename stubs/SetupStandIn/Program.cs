@@ -17,23 +17,23 @@ namespace SetupStandIn
         {
             string name = Path.GetFileName(Assembly.GetEntryAssembly().Location);
             byte[] line = Encoding.UTF8.GetBytes(name + " " + string.Join(" ", args) + Environment.NewLine);
-            // Installers started together append to the same log: a lock on it keeps each line whole.
-            while (true)
+            using (var log = new FileStream(Environment.GetEnvironmentVariable("STUB_LOG"), FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
             {
-                try
+                // Installers started together append to the same log: a lock on it keeps each line whole.
+                while (true)
                 {
-                    using (var log = new FileStream(Environment.GetEnvironmentVariable("STUB_LOG"), FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite))
+                    try
                     {
                         log.Lock(0, 1);
-                        log.Seek(0, SeekOrigin.End);
-                        log.Write(line, 0, line.Length);
+                        break;
                     }
-                    return;
+                    catch (IOException)
+                    {
+                        Thread.Sleep(10);
+                    }
                 }
-                catch (IOException)
-                {
-                    Thread.Sleep(10);
-                }
+                log.Seek(0, SeekOrigin.End);
+                log.Write(line, 0, line.Length);
             }
         }
     }

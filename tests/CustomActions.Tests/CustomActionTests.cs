@@ -24,6 +24,7 @@ namespace CustomActions.Tests
         private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string StandIn = Path.Combine(Bin, "SetupStandIn.exe");
         private readonly string work = Path.Combine(Temp, Guid.NewGuid().ToString("N"));
+        private readonly string log;
         private readonly string vnLog;
 
         static CustomActionTests()
@@ -49,7 +50,8 @@ namespace CustomActions.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(vnLog));
             File.WriteAllText(vnLog, "");
             Environment.CurrentDirectory = work;
-            Environment.SetEnvironmentVariable("STUB_LOG", Path.Combine(work, "stubs.log"));
+            log = Path.Combine(work, "stubs.log");
+            Environment.SetEnvironmentVariable("STUB_LOG", log);
         }
 
         public void Dispose()
@@ -146,7 +148,6 @@ namespace CustomActions.Tests
 
         private string[] Log()
         {
-            string log = Path.Combine(work, "stubs.log");
             return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
         }
 
