@@ -54,17 +54,21 @@ namespace InstallCustom
                 foreach (string str in rKey.GetSubKeyNames())
                 {
                     RegistryKey subKey = Registry.LocalMachine.OpenSubKey(userUninstallPath + "\\" + str, false);
-                    // Only the first entry whose DisplayName contains the text is used; it is a
-                    // substring match.
-                    if (subKey.GetValue("DisplayName") != null && subKey.GetValue("DisplayName").ToString().Contains("Yoga"))
+                    using (subKey)
                     {
-                        if (subKey.GetValue("DisplayVersion") == null)
-                            break;
+                        // Only the first entry whose DisplayName contains the text is used; it is a
+                        // substring match.
+                        if (subKey.GetValue("DisplayName") != null && subKey.GetValue("DisplayName").ToString().Contains("Yoga"))
+                        {
+                            if (subKey.GetValue("DisplayVersion") == null)
+                                break;
 
-                        yogaVer = subKey.GetValue("DisplayVersion").ToString();
-                        break;
+                            yogaVer = subKey.GetValue("DisplayVersion").ToString();
+                            break;
+                        }
                     }
                 }
+                rKey.Close();
             }
             return yogaVer;
         }

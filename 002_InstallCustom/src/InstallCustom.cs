@@ -50,27 +50,21 @@ namespace InstallCustom
 			string reg_file_key =
 				@"SOFTWARE\Wow6432Node\Microsoft\VisualStudio\14.0\VC\Runtimes\x64";
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(reg_file_key, false);
-			if (key == null)
+			// Without the key the runtime was never installed, and the installer runs.
+			// A Version value such as v14.36.32532.00 splits to v14, and the installer is
+			// skipped only if Installed is also 1.
+			if (key != null && key.GetValue("Version").ToString().Split('.')[0].Equals("v14")
+				&& ((int)key.GetValue("Installed")) == 1)
 			{
-				return;
+
 			}
 			else
 			{
-				// A Version value such as v14.36.32532.00 splits to v14, and the installer is
-				// skipped only if Installed is also 1.
-				if (key.GetValue("Version").ToString().Split('.')[0].Equals("v14")
-					&& ((int)key.GetValue("Installed")) == 1)
+				if (File.Exists(targetdir + "\\VCRUNTIME\\VC_redist.x64.exe"))
 				{
-
-				}
-				else
-				{
-					if (File.Exists(targetdir + "\\VCRUNTIME\\VC_redist.x64.exe"))
-					{
-						Process p = new Process();
-						p.StartInfo.FileName = targetdir + "\\VCRUNTIME\\VC_redist.x64.exe";
-						p.Start();
-					}
+					Process p = new Process();
+					p.StartInfo.FileName = targetdir + "\\VCRUNTIME\\VC_redist.x64.exe";
+					p.Start();
 				}
 			}
 		}

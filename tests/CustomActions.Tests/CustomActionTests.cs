@@ -89,14 +89,14 @@ namespace CustomActions.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void Install_skips_the_runtime_without_its_key_or_with_v14_installed(bool installed)
+        public void Install_starts_the_runtime_without_its_key_and_skips_it_with_v14_installed(bool installed)
         {
             if (installed)
             {
                 SetVcRuntime(1);
             }
             Install();
-            Assert.False(Started("VC_redist.x64.exe"));
+            Assert.Equal(!installed, Started("VC_redist.x64.exe"));
         }
 
         [Theory]
