@@ -47,13 +47,13 @@ namespace InstallCustom
         private String getYogaVer()
         {
             string yogaVer = "";
-            string userUninstallPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
-            RegistryKey rKey = Registry.LocalMachine.OpenSubKey(userUninstallPath, false);
+            string uninstallPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+            RegistryKey rKey = Registry.LocalMachine.OpenSubKey(uninstallPath, false);
             if (rKey != null)
             {
                 foreach (string str in rKey.GetSubKeyNames())
                 {
-                    RegistryKey subKey = Registry.LocalMachine.OpenSubKey(userUninstallPath + "\\" + str, false);
+                    RegistryKey subKey = Registry.LocalMachine.OpenSubKey(uninstallPath + "\\" + str, false);
                     using (subKey)
                     {
                         // Only the first entry whose DisplayName contains the text is used; it is a

@@ -23,7 +23,7 @@ namespace InstallCustom
 			// Only the directory part of the targetdir parameter is kept, and the VCRUNTIME folder
 			// is looked up under it.
 			string targetdir = System.IO.Path.GetDirectoryName(Context.Parameters["targetdir"]);
-			getAppVersiont(targetdir);
+			InstallVCRuntime(targetdir);
 			// Add in removal of an old program
 			UninstallYogaDNS();
 			InstallYogaDNS(targetdir);
@@ -45,7 +45,7 @@ namespace InstallCustom
 			Process.Start(psi)?.WaitForExit();
 		}
 
-		private void getAppVersiont(string targetdir)
+		private void InstallVCRuntime(string targetdir)
 		{
 			string reg_file_key =
 				@"SOFTWARE\Wow6432Node\Microsoft\VisualStudio\14.0\VC\Runtimes\x64";
