@@ -25,7 +25,7 @@ namespace UninstallCustom
             base.Uninstall(stateSaver);
 
             logFileClear();
-            NRTP_OFF_CASHCLEAR();
+            NRPT_OFF_CACHECLEAR();
             UninstallYogaDNS();
             
         }
@@ -68,7 +68,7 @@ namespace UninstallCustom
                 File.Delete(vnetUserDataPath + "\\Vn.log");
             }
         }
-        private void NRTP_OFF_CASHCLEAR()
+        private void NRPT_OFF_CACHECLEAR()
         {
             //NRPT_OFF_CashClear.ps1 스크립트를 실행
 
