@@ -4,7 +4,6 @@ using System.IO;
 using System.Diagnostics;
 using System.Configuration.Install;
 using Microsoft.Win32;
-using System.ComponentModel;
 
 namespace InstallCustom
 {
